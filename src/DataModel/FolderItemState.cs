@@ -1,0 +1,14 @@
+namespace Ellemex.Framework.Picker.DataModel
+{
+    /// <summary>
+    /// Population stage of a folder. Anything but Ready leaves the folder counted as expandable.
+    /// </summary>
+    public enum FolderItemState
+    {
+        Initial,
+        Populating,
+        Ready,
+        Aborted,
+        Invalid,
+    }
+}
