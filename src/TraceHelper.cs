@@ -16,7 +16,7 @@ namespace Ellemex.Framework.Picker
         {
             get
             {
-                return GetCallFrame(0);
+                return GetCallFrame(1);
             }
         }
 

@@ -5,7 +5,7 @@ namespace Ellemex.Framework.Picker.DataModel
     /// </summary>
     public enum FolderItemState
     {
-        Initial,
+        Open,
         Populating,
         Ready,
         Aborted,

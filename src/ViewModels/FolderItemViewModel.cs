@@ -504,6 +504,10 @@ namespace Ellemex.Framework.Picker.ViewModels
                                         }
                                     }
                                 }
+                                else
+                                {
+                                    _files.Add(new FileItemViewModel(dataModel, this));
+                                }
                             }
                         }
                         break;
@@ -516,12 +520,13 @@ namespace Ellemex.Framework.Picker.ViewModels
                                     int i = _subfolders.IndexOf(dataModel);
                                     if (i != -1)
                                     {
+                                        FolderItemViewModel removedFolder = _subfolders[i];
                                         _subfolders.RemoveAt(i);
 
                                         if (IsExpanded)
                                         {
-                                            //collection contains this folder and all its subfolders recursively
-                                            _foldersTree.Content.RemoveAt(i + 1);
+                                            //child trees stand in sorted order, not in the order of _subfolders
+                                            _foldersTree.Content.Remove(removedFolder._foldersTree);
                                         }
                                     }
                                 }
