@@ -22,12 +22,12 @@ namespace Ellemex.Framework.Picker
 
 		private void OnOK(object sender, RoutedEventArgs e)
 		{
-            // If the typed name is itself a rooted path, Path.Combine returns it unchanged, so the
-            // folder is created there rather than under the parent.
-            string Path = System.IO.Path.Combine(_ParentFolder, FolderName.Text);
             Exception NewException = null;
             try
             {
+                // If the typed name is itself a rooted path, Path.Combine returns it unchanged, so the
+                // folder is created there rather than under the parent.
+                string Path = System.IO.Path.Combine(_ParentFolder, FolderName.Text);
                 // CreateDirectory also succeeds when the folder already exists, so an existing
                 // name closes the dialog with a true result.
                 Directory.CreateDirectory(Path);
