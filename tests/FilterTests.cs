@@ -50,6 +50,10 @@ namespace Elterix.Picker.Tests
             Assert.True(filter.Allow(PlainDir));
             Assert.False(filter.Allow(HiddenDir));
             Assert.False(filter.Allow(Music));
+
+            var empty = new CompositeAttributeFilter();
+            Assert.True(empty.Allow(HiddenDir));
+            Assert.True(empty.Clone().Allow(HiddenDir));
         }
 
         [Fact]

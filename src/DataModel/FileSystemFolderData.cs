@@ -151,13 +151,13 @@ namespace Ellemex.Framework.Picker.DataModel
                         while (itemsEnum.Next(1, out itemPidl, out itemsFetched) == 0
                                    && itemsFetched == 1)
                         {
-                            // The stop check comes after Next returns, so a cancel takes effect
-                            // only between items.
-                            if (ShallScanningStop)
-                                return;
-
                             try
                             {
+                                // The stop check comes after Next returns, so a cancel takes effect
+                                // only between items.
+                                if (ShallScanningStop)
+                                    return;
+
                                 Marshal.WriteInt32(ptrStrRet, 0, 0); // Should always set uType to STRRET_WSTR 
 
                                 NativeMethods.SFGAO attribInOut = NativeMethods.SFGAO.CANMONIKER | NativeMethods.SFGAO.FILESYSANCESTOR
@@ -217,6 +217,12 @@ namespace Ellemex.Framework.Picker.DataModel
                                         imageList = NativeMethods.SHGetFileInfo(itemPidlCollection.Ptr, NativeMethods.FILE_ATTRIBUTE.NORMAL, ref info, Marshal.SizeOf(info), NativeMethods.SHGFI.OPENICON | NativeMethods.SHGFI.PIDL | NativeMethods.SHGFI.SMALLICON | NativeMethods.SHGFI.SYSICONINDEX);
                                         newData.SmallIconOpen = IconCache.GetIcon(imageList, info.iIcon);
                                         fileCache.Add(newData);
+                                    }
+                                    // Only a folder keeps its absolute PIDL; for files and skipped
+                                    // items it is freed here.
+                                    if (!(newData is FileSystemFolderData))
+                                    {
+                                        itemPidlCollection.Free();
                                     }
                                 }
                             }
@@ -300,7 +306,7 @@ namespace Ellemex.Framework.Picker.DataModel
 
         /// <summary>
         /// Parses a child name relative to this folder and returns a relative PIDL owned by the
-        /// caller, or IntPtr.Zero. On success the bound IShellFolder is not released.
+        /// caller, or IntPtr.Zero.
         /// </summary>
         internal IntPtr ObtainChildPidl(string name, out bool isFolder)
         {
@@ -317,6 +323,7 @@ namespace Ellemex.Framework.Picker.DataModel
             if (shellFolder.ParseDisplayName(IntPtr.Zero, IntPtr.Zero, name, ref dwAttributes, out childPidlPtr, ref attrib) == 0)
             {
                 isFolder = (attrib & NativeMethods.SFGAO.FOLDER) != 0;
+                Marshal.ReleaseComObject(shellFolder);
                 return childPidlPtr;
             }
             else
@@ -341,9 +348,9 @@ namespace Ellemex.Framework.Picker.DataModel
 
             psf = ((IShellFolder)Marshal.GetTypedObjectForIUnknown(shellFolderPtr,
                                                                  typeof(IShellFolder)));
-            // AddRef balances the reference that the typed wrapper takes, so the out pointer's
-            // original reference stays with psf.
-            Marshal.AddRef(shellFolderPtr);
+            // The typed wrapper keeps its own reference, so the out pointer's reference is
+            // released here.
+            Marshal.Release(shellFolderPtr);
 
             return psf;
         }
@@ -363,6 +370,7 @@ namespace Ellemex.Framework.Picker.DataModel
                 IntPtr shellFolderPtr = IntPtr.Zero;
                 int hr = psfDesktop.BindToObject(_pidl.Ptr, IntPtr.Zero, ref NativeMethods.IID_IShellFolder,
                                                  out shellFolderPtr);
+                Marshal.ReleaseComObject(psfDesktop);
                 if (0 != hr)
                 {
                     Trace.Fail(String.Format(CultureInfo.InvariantCulture,
@@ -375,6 +383,7 @@ namespace Ellemex.Framework.Picker.DataModel
                     psf =
                         (IShellFolder)
                         Marshal.GetTypedObjectForIUnknown(shellFolderPtr, typeof (IShellFolder));
+                    Marshal.Release(shellFolderPtr);
                 }
             }
             return psf;
@@ -402,8 +411,8 @@ namespace Ellemex.Framework.Picker.DataModel
                 try
                 {
                     // Checked again under the lock because several populates can each start a
-                    // watching thread.
-                    if (fileSystemWatcher == null && Uri != null)
+                    // watching thread, and a folder stopped meanwhile is not watched any more.
+                    if (fileSystemWatcher == null && Uri != null && !ShallScanningStop)
                     {
                         fileSystemWatcher = new FileSystemWatcher(Uri.LocalPath);
                         fileSystemWatcher.Created += fileSystemWatcher_Created;
@@ -414,6 +423,11 @@ namespace Ellemex.Framework.Picker.DataModel
                         fileSystemWatcher.NotifyFilter = NotifyFilters.FileName | NotifyFilters.DirectoryName;
                         fileSystemWatcher.IncludeSubdirectories = false;
                         fileSystemWatcher.EnableRaisingEvents = true;
+                    }
+                    // A stop that came while the watcher was being built found none to dispose.
+                    if (ShallScanningStop)
+                    {
+                        StopWatching();
                     }
                 }
                 catch (Exception exc)
@@ -455,13 +469,16 @@ namespace Ellemex.Framework.Picker.DataModel
             if (p != IntPtr.Zero)
             {
                 ItemIdentifierCollection pidlCollection = new ItemIdentifierCollection(ItemIdentifierCollection.ILCombine(this._pidl.Ptr, p));
+                Marshal.FreeCoTaskMem(p);
                 if (isFolder)
                 {
                     return new FileSystemFolderData(name, pidlCollection, _stopper);
                 }
                 else
                 {
-                    return new FileSystemFileData(name, RetrieveUri(pidlCollection, false));
+                    FileSystemFileData file = new FileSystemFileData(name, RetrieveUri(pidlCollection, false));
+                    pidlCollection.Free();
+                    return file;
                 }
             }
             return null;
@@ -496,14 +513,15 @@ namespace Ellemex.Framework.Picker.DataModel
         public event EventHandler<FileDataChangedEventArgs> DataChanged;
 
         /// <summary>
-        /// The handler is read twice without a local copy. An unsubscribe between the check and the
-        /// call would make the second read null.
+        /// The handler is read once into a local copy, so an unsubscribe on another thread cannot
+        /// make it null between the check and the call.
         /// </summary>
         private void DoRaiseDataChanged(FileDataChangedEventArgs e)
         {
-            if (DataChanged != null)
+            EventHandler<FileDataChangedEventArgs> handler = DataChanged;
+            if (handler != null)
             {
-                DataChanged(this, e);
+                handler(this, e);
             }
         }
 

@@ -19,24 +19,30 @@ namespace Ellemex.Framework.Picker.DataModel
 
             if (link != null)
             {
-                IShellLinkW shellLinkW = link as IShellLinkW;
-                if (shellLinkW != null)
+                try
                 {
-                    var persistFile = shellLinkW as IPersistFile;
-                    if (persistFile != null)
+                    IShellLinkW shellLinkW = link as IShellLinkW;
+                    if (shellLinkW != null)
                     {
-                        persistFile.Load(lnkFileName, NativeMethods.STGM_READ);
-                        StringBuilder pathBuilder = new StringBuilder();
-                        // GetPath writes into the builder's buffer. Setting Length reserves 2048
-                        // characters, and unused characters remain as NUL padding in the result.
-                        pathBuilder.Length = 2048;
+                        var persistFile = shellLinkW as IPersistFile;
+                        if (persistFile != null)
+                        {
+                            persistFile.Load(lnkFileName, NativeMethods.STGM_READ);
+                            StringBuilder pathBuilder = new StringBuilder();
+                            // GetPath writes into the builder's buffer. Setting Length reserves 2048
+                            // characters, and unused characters remain as NUL padding in the result.
+                            pathBuilder.Length = 2048;
 
-                        _WIN32_FIND_DATAW findData = new _WIN32_FIND_DATAW();
-                        shellLinkW.GetPath(pathBuilder, pathBuilder.Length, ref findData, NativeMethods.SLGP_UNCPRIORITY);
-                        result = pathBuilder.ToString();
+                            _WIN32_FIND_DATAW findData = new _WIN32_FIND_DATAW();
+                            shellLinkW.GetPath(pathBuilder, pathBuilder.Length, ref findData, NativeMethods.SLGP_UNCPRIORITY);
+                            result = pathBuilder.ToString();
+                        }
                     }
                 }
-                Marshal.ReleaseComObject(link);
+                finally
+                {
+                    Marshal.ReleaseComObject(link);
+                }
             }
 
             return result;
@@ -50,18 +56,24 @@ namespace Ellemex.Framework.Picker.DataModel
 
             if (link != null)
             {
-                IShellLinkW shellLinkW = link as IShellLinkW;
-                if (shellLinkW != null)
+                try
                 {
-                    shellLinkW.SetPath(linkedPath);
-                    var persistFile = shellLinkW as IPersistFile;
-                    if (persistFile != null)
+                    IShellLinkW shellLinkW = link as IShellLinkW;
+                    if (shellLinkW != null)
                     {
-                        persistFile.Save(linkFileName, true);
-                        result = true;
+                        shellLinkW.SetPath(linkedPath);
+                        var persistFile = shellLinkW as IPersistFile;
+                        if (persistFile != null)
+                        {
+                            persistFile.Save(linkFileName, true);
+                            result = true;
+                        }
                     }
                 }
-                Marshal.ReleaseComObject(link);
+                finally
+                {
+                    Marshal.ReleaseComObject(link);
+                }
             }
             return result;
         }

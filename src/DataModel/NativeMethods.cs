@@ -41,7 +41,7 @@ namespace Ellemex.Framework.Picker.DataModel
         [MethodImpl(MethodImplOptions.PreserveSig)]
         int CompareIDs(IntPtr lParam, IntPtr pidl1, IntPtr pidl2);
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int CreateViewObject(IntPtr hwndOwner, Guid riid, out IntPtr ppv);
+        int CreateViewObject(IntPtr hwndOwner, ref Guid riid, out IntPtr ppv);
         [MethodImpl(MethodImplOptions.PreserveSig)]
         int GetAttributesOf(UInt32 cidl,
             [MarshalAs(UnmanagedType.LPArray)]IntPtr[] apidl, ref NativeMethods.SFGAO rgfInOut);
@@ -149,7 +149,6 @@ namespace Ellemex.Framework.Picker.DataModel
             APPDATA = 0x001a,
             COOKIES = 0x0021,
             MYPICTURES = 0x0027,
-            ADMINTOOLS = 0x0030,
         }
 
         [Flags]

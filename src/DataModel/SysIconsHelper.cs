@@ -114,7 +114,7 @@ namespace Ellemex.Framework.Picker.DataModel
 
                 // SHGetFileInfo without PIDL returns the image list handle, and zero means
                 // failure.
-                return 0 < retPtr.ToInt32();
+                return retPtr != IntPtr.Zero;
             }
             catch (Exception e)
             {
@@ -142,7 +142,7 @@ namespace Ellemex.Framework.Picker.DataModel
                 // USEFILEATTRIBUTES lets the shell answer from the extension alone with no file on
                 // disk. For example, ".txt" queries "*.txt".
                 IntPtr retPtr = NativeMethods.SHGetFileInfo("*" + extension, 0, ref shinfo, Marshal.SizeOf(shinfo), NativeMethods.SHGFI.USEFILEATTRIBUTES | NativeMethods.SHGFI.SYSICONINDEX | iconSizeFlag);
-                bool ok = 0 < retPtr.ToInt32();
+                bool ok = retPtr != IntPtr.Zero;
 
                 index = ok ? shinfo.iIcon : -1;
                 extensionsHash[extension] = index;
@@ -183,6 +183,7 @@ namespace Ellemex.Framework.Picker.DataModel
 
             NativeMethods.SHFILEINFO info = new NativeMethods.SHFILEINFO();
             IntPtr imageListPtr = NativeMethods.SHGetFileInfo(pidl, 0, ref info, Marshal.SizeOf(info), NativeMethods.SHGFI.PIDL | NativeMethods.SHGFI.SYSICONINDEX | iconSizeFlag);
+            Marshal.FreeCoTaskMem(pidl);
             if (imageListPtr == IntPtr.Zero)
             {
                 return false; // Unsuccessful
@@ -199,6 +200,7 @@ namespace Ellemex.Framework.Picker.DataModel
                     MemoryStream stream = new MemoryStream();
                     Bitmap bitmap = ic.ToBitmap();
                     bitmap.Save(stream, ImageFormat.Png);
+                    bitmap.Dispose();
 
                     BitmapImage platformImage = new BitmapImage();
                     platformImage.BeginInit();
@@ -216,6 +218,9 @@ namespace Ellemex.Framework.Picker.DataModel
                     brush.Freeze();
                     brushes.Add(brush);
                 }
+                // FromHandle does not own the icon, so the handle from ImageList_GetIcon is
+                // destroyed here.
+                NativeMethods.DestroyIcon(iconPtr);
             }
             return iconIndex < images.Count ? true : false;
         }

@@ -26,10 +26,8 @@ namespace Ellemex.Framework.Picker.ViewModels
 static ItemIdentifierCollection PIDLFromCSIDL(NativeMethods.CSIDL csidl)
     {
       IntPtr pidl = IntPtr.Zero;
-      // If the requested folder can't be resolved the ADMINTOOLS location is tried instead; null
-      // only when both fail.
-      if (NativeMethods.SHGetSpecialFolderLocation(IntPtr.Zero, csidl, out pidl) != 0 &&
-	                                    NativeMethods.SHGetSpecialFolderLocation(IntPtr.Zero, NativeMethods.CSIDL.ADMINTOOLS, out pidl) != 0)
+      // Null when the requested folder can't be resolved on this machine.
+      if (NativeMethods.SHGetSpecialFolderLocation(IntPtr.Zero, csidl, out pidl) != 0)
 				return null;
       return new ItemIdentifierCollection(pidl);
     }

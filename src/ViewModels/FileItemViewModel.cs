@@ -108,6 +108,11 @@ namespace Ellemex.Framework.Picker.ViewModels
       // only report properties that we have in this view model
       if (TypeDescriptor.GetProperties(this).Find(e.PropertyName, false) != null)
       {
+        if (e.PropertyName == "DisplayName")
+        {
+          // Refreshed as the constructor sets it, so the view reads the new name.
+          this.DisplayName = this.IsFolder ? this.DataModel.DisplayName : Path.GetFileNameWithoutExtension(this.DataModel.DisplayName);
+        }
         ReportPropertyChanged(e);
       }
     }

@@ -522,6 +522,11 @@ namespace Ellemex.Framework.Picker.ViewModels
                                     {
                                         FolderItemViewModel removedFolder = _subfolders[i];
                                         _subfolders.RemoveAt(i);
+                                        // The removed folder stops answering the owner's lookups and
+                                        // following its data model.
+                                        _owner.FindFolderBroadcast -= removedFolder.owner_FindFolderBroadcast;
+                                        removedFolder.DataModel.Children.CollectionChanged -= removedFolder.DataModel_ChildrenChanged;
+                                        removedFolder.DataModel.PropertyChanged -= removedFolder.DataModel_PropertyChanged;
 
                                         if (IsExpanded)
                                         {
@@ -549,7 +554,7 @@ namespace Ellemex.Framework.Picker.ViewModels
                             IsExpanded = false;
                             _subfolders = new ObservableCollection<FolderItemViewModel>();
                             _files = new ObservableCollection<FileItemViewModel>();
-                            _children = new ObservableCompositeCollection<FileItemViewModel>(_subfolders, _files);
+                            _children = new ObservableCompositeCollection<FileItemViewModel>(_files, _subfolders);
                             ReportPropertyChanged("Subfolders");
                             ReportPropertyChanged("Files");
                             ReportPropertyChanged("Children");

@@ -72,7 +72,7 @@ namespace Ellemex.Framework.Toolkit.TreeProvider
 
 	public class CompositeAttributeFilter : INodeFilter
 	{
-		private List<INodeFilter> _filters;
+		private List<INodeFilter> _filters = new List<INodeFilter>();
 		
 		/// <summary>
 		/// Construct a filter aggregator basing on a set of sub-filters
