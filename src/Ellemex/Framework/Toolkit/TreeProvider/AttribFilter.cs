@@ -49,23 +49,23 @@ namespace Ellemex.Framework.Toolkit.TreeProvider
 			SpecialPlace NodePlace = node.SpecialPlace;
 
 			// Rejects a node whose special place is in the list; an empty list allows every node.
-			int host = _places.FindIndex( delegate( SpecialPlace CurPlace )
+			int index = _places.FindIndex( delegate( SpecialPlace CurPlace )
 				{
 					return CurPlace == NodePlace;
 				} );
 
-			return host == -1;
+			return index == -1;
 		}
 
 		public INodeFilter Clone()
 		{
-			List<SpecialPlace> PalcesClone = new List<SpecialPlace>();
+			List<SpecialPlace> PlacesClone = new List<SpecialPlace>();
 
 			if( _places != null )
 				foreach( var place in _places )
-					PalcesClone.Add( place );
+					PlacesClone.Add( place );
 
-			return new SpecialPlaceFilter( PalcesClone );
+			return new SpecialPlaceFilter( PlacesClone );
 		}
 	}
 
@@ -110,10 +110,10 @@ namespace Ellemex.Framework.Toolkit.TreeProvider
 		/// <summary>
 		/// CompositeAttributeFilter operator +=
 		/// </summary>
-		/// <param name="fff"> aggregator to feed </param>
+		/// <param name="aggregator"> aggregator to feed </param>
 		/// <param name="filter"> filter to feed </param>
 		/// <returns> the fed aggregator </returns>
-		public static CompositeAttributeFilter operator +( CompositeAttributeFilter fff, INodeFilter filter )
+		public static CompositeAttributeFilter operator +( CompositeAttributeFilter aggregator, INodeFilter filter )
 		{
 			if ( filter == null )
 			{
@@ -122,14 +122,14 @@ namespace Ellemex.Framework.Toolkit.TreeProvider
 			}
 
 			// Can be invoked as part of constructor method
-			if (fff._filters == null)
+			if (aggregator._filters == null)
 			{
-				fff._filters = new List<INodeFilter>();
+				aggregator._filters = new List<INodeFilter>();
 			}
 
-			fff._filters.Add( filter );
+			aggregator._filters.Add( filter );
 
-			return fff;
+			return aggregator;
 		}
 
 		/// <summary>
