@@ -71,7 +71,7 @@ static ItemIdentifierCollection PIDLFromCSIDL(NativeMethods.CSIDL csidl)
 
       this._name = item.DisplayName;
       this._uri  = item.Uri;
-      this._attrib = (NodeAttributes) 0;
+      this._attrib = 0;
 			var folder = item as FolderItemDataModel;
 			if (null != folder)
       {
@@ -101,14 +101,14 @@ static ItemIdentifierCollection PIDLFromCSIDL(NativeMethods.CSIDL csidl)
         if ((fileAttrib & FileAttributes.System) != 0) _attrib |= NodeAttributes.IsSystem;
         if ((fileAttrib & FileAttributes.Directory) != 0) _attrib |= NodeAttributes.IsDir;
 
-        var oDriveInfo = new DriveInfo(path);
-        DirectoryInfo driveInfo_dInfo = oDriveInfo.RootDirectory; // this is the way it was used before. DriveInfo vs DirectoryInfo RootDirectory.
+        var driveInfo = new DriveInfo(path);
+        DirectoryInfo rootDirectory = driveInfo.RootDirectory; // this is the way it was used before. DriveInfo vs DirectoryInfo RootDirectory.
 
-        if (driveInfo_dInfo != null)
+        if (rootDirectory != null)
         {
           // Drive attributes are applied only when the path is exactly the drive root, e.g. "c:\".
-          if (driveInfo_dInfo.FullName.ToLower() == path)
-            GrabDriveInfoAttribs(oDriveInfo);
+          if (rootDirectory.FullName.ToLower() == path)
+            GrabDriveInfoAttribs(driveInfo);
         }
       }
       catch (ArgumentException ex)
@@ -141,11 +141,11 @@ static ItemIdentifierCollection PIDLFromCSIDL(NativeMethods.CSIDL csidl)
         var drives = DriveInfo.GetDrives();
         foreach (DriveInfo drive in drives)
         {
-          var driveInfo_dInfo = drive.RootDirectory; // this is the way it was used before. DriveInfo vs DirectoryInfo RootDirectory.
+          var rootDirectory = drive.RootDirectory; // this is the way it was used before. DriveInfo vs DirectoryInfo RootDirectory.
 
-          if (driveInfo_dInfo != null)
+          if (rootDirectory != null)
           {
-            if (driveInfo_dInfo.FullName.ToLower() == path)
+            if (rootDirectory.FullName.ToLower() == path)
             {
               GrabDriveInfoAttribs(drive);
               break;
@@ -193,12 +193,8 @@ private static SpecialPlace SpecialPlaceByPIDL(ItemIdentifierCollection pidl)
 				return SpecialPlace.UnknonwnPlace;
 		try
 			{
-				var path = pidl.Path;
-				 
 				foreach (var key in _SpecialPlaces.Keys)
 				{
-					var path2 = key.Path;
-				
 					if (key != null && key.Equals(pidl)) 
 						return _SpecialPlaces[key];
 				}
