@@ -45,15 +45,15 @@ namespace Ellemex.Framework.Picker
 
         private void fileSystemTree_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            FolderItemViewModel selector = FolderTree.SelectedItem as FolderItemViewModel;
-            if (selector == null)
+            FolderItemViewModel folder = FolderTree.SelectedItem as FolderItemViewModel;
+            if (folder == null)
                 return;
             // A double-click toggles only when the pointer is over the selected item's container,
             // so double-clicks on empty space or the scrollbar are ignored.
-            UIElement uie = FolderTree.ItemContainerGenerator.ContainerFromItem(selector) as UIElement;
+            UIElement uie = FolderTree.ItemContainerGenerator.ContainerFromItem(folder) as UIElement;
             if (uie == null || !uie.IsMouseOver)
                 return;
-            selector.IsExpanded = !selector.IsExpanded;
+            folder.IsExpanded = !folder.IsExpanded;
         }
 
         /// <summary>
@@ -62,17 +62,17 @@ namespace Ellemex.Framework.Picker
         /// </summary>
         private void FolderTree_KeyDown(object sender, KeyEventArgs e)
         {
-            FolderItemViewModel selector = FolderTree.SelectedItem as FolderItemViewModel;
-            if (selector == null)
+            FolderItemViewModel folder = FolderTree.SelectedItem as FolderItemViewModel;
+            if (folder == null)
                 return;
             if (e.Key == Key.Left)
             {
-                selector.IsExpanded = false;
+                folder.IsExpanded = false;
                 e.Handled = true;
             }
             else if (e.Key == Key.Right)
             {
-                selector.IsExpanded = true;
+                folder.IsExpanded = true;
                 e.Handled = true;
             }
         }

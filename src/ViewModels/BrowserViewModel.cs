@@ -54,7 +54,7 @@ namespace Ellemex.Framework.Picker.ViewModels
         this._fileSystemTree.Content.Add(CreateViewModelTree(new FileSystemFolderData("Desktop", new ItemIdentifierCollection(pidlDesktop), this)));
 
         CurrentFolder = _fileSystemTree[0];
-        ExpandFolderAsync((FolderItemViewModel)_fileSystemTree[0]);        
+        ExpandFolderAsync(_fileSystemTree[0]);        
       });
     }
 
@@ -68,9 +68,7 @@ namespace Ellemex.Framework.Picker.ViewModels
 
       FolderItemViewModel folderVM = new FolderItemViewModel(this, new FolderItemDataModel(fileData));
 
-      IList sublist = folderVM.FoldersTree;
-     
-      return sublist;
+      return folderVM.FoldersTree;
     }
 
     /// <summary>
@@ -215,24 +213,24 @@ this.DoRaisePropertyChanged("CurrentFolder");
 }
 		private void _InitDelayedCurrentFolderContentChangedNotification()
 {
-if ((this.delayedTimer2 == null))
+if ((this.delayedContentTimer == null))
 {
-this.delayedTimer2 = new System.Windows.Threading.DispatcherTimer();
-this.delayedTimer2.Tick += new System.EventHandler(this.delayedTimer2_Tick);
+this.delayedContentTimer = new System.Windows.Threading.DispatcherTimer();
+this.delayedContentTimer.Tick += new System.EventHandler(this.delayedContentTimer_Tick);
 }
-		this.delayedTimer2.Interval = System.TimeSpan.FromMilliseconds(200);
-this.delayedTimer2.Start();
+		this.delayedContentTimer.Interval = System.TimeSpan.FromMilliseconds(200);
+this.delayedContentTimer.Start();
 }
-		private void delayedTimer2_Tick(object sender, System.EventArgs e)
+		private void delayedContentTimer_Tick(object sender, System.EventArgs e)
 {
-if ((this.delayedTimer2 != null))
+if ((this.delayedContentTimer != null))
 {
-this.delayedTimer2.Stop();
+this.delayedContentTimer.Stop();
 }
 }
 
 		System.Windows.Threading.DispatcherTimer delayedTimer;
-		System.Windows.Threading.DispatcherTimer delayedTimer2;
+		System.Windows.Threading.DispatcherTimer delayedContentTimer;
 private static int s_WorkerCounter = 0;
 		/// <summary>
 		/// Increment must be +1 or -1; the count is adjusted on the UI thread, and the cursor shows

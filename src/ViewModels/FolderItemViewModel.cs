@@ -574,9 +574,9 @@ namespace Ellemex.Framework.Picker.ViewModels
                     ReportPropertyChanged("IsExpandable");
                 }
             }
-            catch (Exception e2)
+            catch (Exception ex)
             {
-                e2.Assert();
+                ex.Assert();
                 throw;
             }
         }
