@@ -265,14 +265,14 @@ namespace Ellemex.Framework.Picker.DataModel
                 else
                 {
                     NativeMethods.SHCONTF grfFlags = NativeMethods.SHCONTF.FOLDERS | NativeMethods.SHCONTF.NONFOLDERS | NativeMethods.SHCONTF.INCLUDEHIDDEN;
-                    IntPtr doItemEnum = IntPtr.Zero;
-                    int hr = shellFolder.EnumObjects(IntPtr.Zero, grfFlags, out doItemEnum);
-                    if (hr == 0 && doItemEnum != IntPtr.Zero)
+                    IntPtr itemsEnumPtr = IntPtr.Zero;
+                    int hr = shellFolder.EnumObjects(IntPtr.Zero, grfFlags, out itemsEnumPtr);
+                    if (hr == 0 && itemsEnumPtr != IntPtr.Zero)
                     {
                         // Watching starts before the scan, so files added during a long
                         // enumeration still raise DataChanged.
                         StartWatchingAsync();
-                        ScanFolder(callback, doItemEnum, shellFolder);
+                        ScanFolder(callback, itemsEnumPtr, shellFolder);
                     }
 
                     Marshal.ReleaseComObject(shellFolder);

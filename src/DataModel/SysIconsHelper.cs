@@ -134,7 +134,7 @@ namespace Ellemex.Framework.Picker.DataModel
             if (extensionsHash.ContainsKey(extension))
             {
                 index = extensionsHash[extension];
-                return !(index == -1);
+                return index != -1;
             }
             else
             {
@@ -222,7 +222,7 @@ namespace Ellemex.Framework.Picker.DataModel
                 // destroyed here.
                 NativeMethods.DestroyIcon(iconPtr);
             }
-            return iconIndex < images.Count ? true : false;
+            return iconIndex < images.Count;
         }
     }
 
