@@ -121,12 +121,6 @@ namespace Ellemex.Framework.Toolkit.TreeProvider
 				throw new System.NullReferenceException();
 			}
 
-			// Can be invoked as part of constructor method
-			if (aggregator._filters == null)
-			{
-				aggregator._filters = new List<INodeFilter>();
-			}
-
 			aggregator._filters.Add( filter );
 
 			return aggregator;
